@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using QuaveRix.Services;
-using QuaveRix.Tools;
 using McMaster.Extensions.CommandLineUtils;
 using MugenMvvmToolkit;
 using NativeCalls = QuaveRix.Services.NativeCalls;

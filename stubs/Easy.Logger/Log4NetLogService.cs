@@ -54,6 +54,8 @@ namespace Easy.Logger
 
             public void Debug(string message) => log.Debug(message);
 
+            public void Error(string message) => log.Error(message);
+
             public void Error(string message, Exception exception) => log.Error(message, exception);
 
             public void Error(Exception exception) => log.Error(exception.Message, exception);

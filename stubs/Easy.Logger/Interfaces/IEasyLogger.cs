@@ -7,6 +7,8 @@ namespace Easy.Logger.Interfaces
     {
         void Debug(string message);
 
+        void Error(string message);
+
         void Error(string message, Exception exception);
 
         void Error(Exception exception);

@@ -10,6 +10,7 @@ using QuaveRix.Views.UpdateDownload;
 using Easy.Logger.Interfaces;
 using MugenMvvmToolkit;
 using MugenMvvmToolkit.Interfaces;
+using MugenMvvmToolkit.Interfaces.Models;
 using MugenMvvmToolkit.Interfaces.ViewModels;
 using MugenMvvmToolkit.Models;
 using MugenMvvmToolkit.ViewModels;

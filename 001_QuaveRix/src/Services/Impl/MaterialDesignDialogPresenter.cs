@@ -49,7 +49,7 @@ public class MaterialDesignDialogPresenter : IDialogPresenter
     private async Task<object> InitializeView(IViewModel viewModel, IDataContext? context)
     {
         context = context.ToNonReadOnly();
-        context.AddOrUpdate(NavigationConstants.ViewModel, viewModel);
+        context.AddOrUpdate(MugenMvvmToolkit.DataConstants.NavigationConstants.ViewModel, viewModel);
 
         var view = await viewManager.GetViewAsync(viewModel, context);
         await viewManager.InitializeViewAsync(viewModel, view, context);

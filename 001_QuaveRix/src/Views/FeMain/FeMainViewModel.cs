@@ -266,7 +266,7 @@ namespace QuaveRix.Views.FeMain
                 var folderSelectionVm = GetViewModel<FolderSelectViewModel>();
                 try
                 {
-                    var installLocation = await folderSelectionVm.ShowAsync(NavigationConstants.IsDialog.ToValue(true));
+                    var installLocation = await folderSelectionVm.ShowAsync(MugenMvvmToolkit.DataConstants.NavigationConstants.IsDialog.ToValue(true));
                     // A cancelled or blank folder choice ends the install. The finally block still
                     // resets the download fields.
                     if (string.IsNullOrWhiteSpace(installLocation))

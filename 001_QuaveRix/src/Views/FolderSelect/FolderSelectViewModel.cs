@@ -55,7 +55,7 @@ namespace QuaveRix.Views.FolderSelect
 			                                  exception is NotSupportedException ||
 			                                  exception is PathTooLongException)
 			{
-				this.messagePresenter.ShowAsync(this.localizationManager.GetString("PathIsInvalid"), this.localizationManager.GetString("Error"), MessageButton.OK, MessageImage.Error);
+				this.messagePresenter.ShowAsync(this.localizationManager.GetString("PathIsInvalid"), this.localizationManager.GetString("Error"), MessageButton.Ok, MessageImage.Error);
 				return Task.CompletedTask;
 			}
 			// Closes only after the path has been stored.

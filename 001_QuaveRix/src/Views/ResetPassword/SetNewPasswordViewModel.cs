@@ -144,7 +144,7 @@ public class SetNewPasswordViewModel : ValidatableViewModel, IHasResultViewModel
 				ConfirmPassword = string.Empty;
 				ErrorMessage = localizationManager.GetString("IncorrectCodeForPasswordReset");
 				// The same error is shown both inline and in a message dialog.
-				await dialogPresenter.ShowMessageAsync(localizationManager.GetString("Error"), ErrorMessage, useTimer: false);
+				await dialogPresenter.ShowMessageAsync(localizationManager.GetString("Error"), ErrorMessage);
 			}
 			else
 			{

@@ -17,7 +17,7 @@ namespace QuaveRix.Views.UpdateDownload;
 /// file path) on success and (false, "") on failure. If an exception is thrown, Result keeps its
 /// default value.
 /// </summary>
-public class UpdateDownloadViewModel : CloseableViewModel, IHasResultViewModel<(bool, string)>, IDownloadStatusAware, IDownloadedBytesAware, IDownloadSpeedAware
+public class UpdateDownloadViewModel : CloseableViewModel, IHasResultViewModel<(bool Result, string Path)>, IDownloadStatusAware, IDownloadedBytesAware, IDownloadSpeedAware
 {
 	private readonly IMessagePresenterEx messagePresenter;
 
@@ -177,7 +177,7 @@ public class UpdateDownloadViewModel : CloseableViewModel, IHasResultViewModel<(
 			bool result = await downloadService.DownloadItems(VersionInfo.Items, Path.GetTempPath(), this, 0, base.DisposeCancellationToken);
 			if (!result)
 			{
-				await messagePresenter.ShowAsync(this, localizationManager.GetString("FailedToDownloadUpdate"), localizationManager.GetString("Error"), MessageButton.OK, MessageImage.Error);
+				await messagePresenter.ShowAsync(this, localizationManager.GetString("FailedToDownloadUpdate"), localizationManager.GetString("Error"), MessageButton.Ok, MessageImage.Error);
 			}
 			Result = (result, result ? text : string.Empty);
 		}
