@@ -78,6 +78,9 @@ public class DefaultDownloadService : IDownloadService
         for (int i = 0; i < items.Length; i++)
         {
             var item = items[i];
+            // Reports run later on the thread pool, possibly after this file has been counted
+            // below, so they add the declared sizes of the files before it.
+            var offset = items.Take(i).Sum(previous => previous.Size);
 
             var task = new DownloadTask
             {
@@ -90,7 +93,7 @@ public class DefaultDownloadService : IDownloadService
                 IsLast = i == items.Length - 1,
                 IsFirst = i == 0,
                 StatusAware = statusAware,
-                Progress = progressValue => SetBytesDownloaded(statusAware, totalDownloaded + progressValue),
+                Progress = progressValue => SetBytesDownloaded(statusAware, offset + progressValue),
                 IncrementalProgress = bytesRead =>
                 {
                     // A slot closes on the first report after 1000 ms, so it can span more than a
@@ -117,7 +120,7 @@ public class DefaultDownloadService : IDownloadService
                     }
                 }
             };
-            // Declared sizes of finished files are added here, so Progress reports completed sizes
+            // Declared sizes of finished files are added here. Progress reports the files before
             // plus the current file's progress. For example, two finished files of 10 and 20 bytes
             // plus 5 bytes read gives 35.
             task.OnDownloadSuccess = () => totalDownloaded += task.Size;
@@ -125,9 +128,10 @@ public class DefaultDownloadService : IDownloadService
             EnqueueDownloadTask(task);
         }
 
-        // With an empty items array nothing is queued and nothing completes the source, so the
-        // returned task never finishes. Status is reset to None whatever the outcome. A cancelled
-        // batch rethrows as TaskCanceledException instead of returning false.
+        // An empty items array has nothing to fetch and succeeds at once. Status is reset to None
+        // whatever the outcome. A cancelled batch rethrows as TaskCanceledException instead of
+        // returning false.
+        if (items.Length == 0) taskCompletionSource.TrySetResult(true);
         return taskCompletionSource.Task.ContinueWith(task =>
         {
             watch.Stop();
@@ -175,8 +179,8 @@ public class DefaultDownloadService : IDownloadService
     
     /// <summary>
     /// The auto-reset event can fold several Set calls into one wake-up, so each wake drains the
-    /// whole queue. Tasks from a cancelled or failed batch are dropped without being finished
-    /// again.
+    /// whole queue. Tasks from a cancelled or failed batch are dropped; a batch that is not yet
+    /// finished ends as cancelled.
     /// </summary>
     private async Task DownloadWorker()
     {
@@ -188,6 +192,7 @@ public class DefaultDownloadService : IDownloadService
             {
                 if (task.CancellationTokenSource.IsCancellationRequested)
                 {
+                    CancelTask(task);
                     continue;
                 }
 
@@ -296,6 +301,7 @@ public class DefaultDownloadService : IDownloadService
             {
                 if (task.CancellationTokenSource.IsCancellationRequested)
                 {
+                    CancelTask(task);
                     continue;
                 }
 
