@@ -146,25 +146,20 @@ namespace MugenMvvmToolkit.Models
     public enum MessageButton
     {
         Ok,
-        OkCancel,
-        YesNo,
-        YesNoCancel
+        YesNo
     }
 
     public enum MessageImage
     {
         None,
         Error,
-        Question,
-        Warning,
-        Information
+        Question
     }
 
     public enum MessageResult
     {
         None,
         Ok,
-        Cancel,
         Yes,
         No
     }

@@ -46,17 +46,7 @@ public class MessagePresenter : IMessagePresenterEx
 
     private static MessageBoxButton ToMessageBoxButton(MessageButton button)
     {
-        switch (button)
-        {
-            case MessageButton.OkCancel:
-                return MessageBoxButton.OKCancel;
-            case MessageButton.YesNo:
-                return MessageBoxButton.YesNo;
-            case MessageButton.YesNoCancel:
-                return MessageBoxButton.YesNoCancel;
-            default:
-                return MessageBoxButton.OK;
-        }
+        return button == MessageButton.YesNo ? MessageBoxButton.YesNo : MessageBoxButton.OK;
     }
 
     private static MessageBoxImage ToMessageBoxImage(MessageImage icon)
@@ -67,10 +57,6 @@ public class MessagePresenter : IMessagePresenterEx
                 return MessageBoxImage.Error;
             case MessageImage.Question:
                 return MessageBoxImage.Question;
-            case MessageImage.Warning:
-                return MessageBoxImage.Warning;
-            case MessageImage.Information:
-                return MessageBoxImage.Information;
             default:
                 return MessageBoxImage.None;
         }
@@ -85,8 +71,6 @@ public class MessagePresenter : IMessagePresenterEx
         {
             case MessageBoxResult.OK:
                 return MessageResult.Ok;
-            case MessageBoxResult.Cancel:
-                return MessageResult.Cancel;
             case MessageBoxResult.Yes:
                 return MessageResult.Yes;
             case MessageBoxResult.No:
