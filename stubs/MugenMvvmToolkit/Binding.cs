@@ -21,8 +21,6 @@ namespace MugenMvvmToolkit.Binding
 
         public void AddMethod(string name, BindingResourceMethod method, bool rewrite) => Add(methods, name, method, rewrite);
 
-        public BindingResourceObject ResolveObject(string name) => Resolve(objects, name);
-
         public BindingResourceMethod ResolveMethod(string name) => Resolve(methods, name);
 
         private static void Add<T>(Dictionary<string, T> items, string name, T item, bool rewrite)
@@ -67,10 +65,7 @@ namespace MugenMvvmToolkit.Binding.Models
         public BindingResourceMethod(Func<IList<Type>, object[], IDataContext, object> method, Type returnType)
         {
             this.method = method;
-            ReturnType = returnType;
         }
-
-        public Type ReturnType { get; }
 
         public object Invoke(IList<Type> typeArgs, object[] args, IDataContext context) => method(typeArgs, args, context);
     }
