@@ -36,7 +36,9 @@ namespace QuaveRix
         
         protected override async void OnStartup(StartupEventArgs e)
         {
-            CheckForRunningInstance();
+            // Shutdown only queues the exit, so a second instance stops here.
+            if (!CheckForRunningInstance())
+                return;
 
             base.OnStartup(e);
 
@@ -50,7 +52,7 @@ namespace QuaveRix
             await appStartService.Start();
         }
 
-        void CheckForRunningInstance()
+        bool CheckForRunningInstance()
         {
             // A zero timeout returns at once rather than waiting for the other instance to exit.
             if (!mutex.WaitOne(TimeSpan.Zero, true))
@@ -67,7 +69,10 @@ namespace QuaveRix
                 }
                 
                 Shutdown();
+                return false;
             }
+
+            return true;
         }
 
         void ProcessCommandLine(string[] args)

@@ -62,6 +62,8 @@ public class Program
                 }
                 else
                 {
+                    // An archive may list a file without an entry for its folder.
+                    Directory.CreateDirectory(Path.GetDirectoryName(fileName));
                     entry.ExtractToFile(fileName, true);
                 } 
             }

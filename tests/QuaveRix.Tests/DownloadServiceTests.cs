@@ -30,7 +30,12 @@ namespace QuaveRix.Tests
         private class Sink : IDownloadStatusAware
         {
             public readonly List<Status> Statuses = new List<Status>();
+            public Action<Status> OnStatus = _ => { };
+            // A report of this count lands late, as on a busy screen.
+            public long Slow = -1;
+            public readonly TaskCompletionSource<bool> SlowLanded = new TaskCompletionSource<bool>();
             private Status status;
+            private long bytes;
 
             public Status CurrentStatus
             {
@@ -40,10 +45,25 @@ namespace QuaveRix.Tests
                     status = value;
                     lock (Statuses)
                         Statuses.Add(value);
+                    OnStatus(value);
                 }
             }
 
-            public long BytesDownloaded { get; set; }
+            public long BytesDownloaded
+            {
+                get => bytes;
+                set
+                {
+                    if (value != Slow)
+                    {
+                        bytes = value;
+                        return;
+                    }
+                    Thread.Sleep(300);
+                    bytes = value;
+                    SlowLanded.TrySetResult(true);
+                }
+            }
 
             public long DownloadSpeedInBytesPerSecond { get; set; }
         }
@@ -51,25 +71,39 @@ namespace QuaveRix.Tests
         [Fact]
         public async Task DownloadsReportBytesAndStatus()
         {
-            var sink = new Sink();
-            Assert.True(await Wait.Within(service.DownloadItems(await Items(), folder, sink)));
+            var items = await Items();
+            // The first file's report lands after the second's, and must not lower the count.
+            var sink = new Sink { Slow = items[0].Size };
+            Assert.True(await Wait.Within(service.DownloadItems(items, folder, sink)));
             Assert.Equal("first", File.ReadAllText(Path.Combine(folder, "a.txt")));
             Assert.Equal("second", File.ReadAllText(Path.Combine(folder, "sub", "b.txt")));
             Assert.Equal(Status.InQueue, sink.Statuses[0]);
             Assert.Contains(sink.Statuses, s => s.HasFlag(Status.Downloading));
             Assert.Contains(sink.Statuses, s => s.HasFlag(Status.Verifying));
             Assert.Equal(Status.None, sink.CurrentStatus);
+            await Wait.Within(sink.SlowLanded.Task);
             await Wait.Until(() => sink.BytesDownloaded == 11);
         }
 
         [Fact]
-        public async Task HashMismatchFailsBatch()
+        public async Task FailedCheckFailsBatchAndLaterBatchesRun()
         {
             var items = await Items();
             items[0].XxHash = "0000000000000000";
             var sink = new Sink();
             Assert.False(await Wait.Within(service.DownloadItems(items, folder, sink)));
             Assert.Equal(Status.None, sink.CurrentStatus);
+
+            // A file that is gone when its check begins fails the batch, and the checks go on.
+            items = await Items();
+            sink = new Sink();
+            sink.OnStatus = status =>
+            {
+                if (status.HasFlag(Status.Verifying))
+                    File.Delete(Path.Combine(folder, items[0].Path));
+            };
+            Assert.False(await Wait.Within(service.DownloadItems(items, folder, sink)));
+            Assert.True(await Wait.Within(service.DownloadItems(items, folder, null)));
         }
 
         [Fact]

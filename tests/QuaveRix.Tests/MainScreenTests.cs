@@ -1,6 +1,7 @@
 using MugenMvvmToolkit.Models;
 using QuaveRix.Models;
 using QuaveRix.Services;
+using QuaveRix.Services.Impl;
 using QuaveRix.Views.FeMain;
 using QuaveRix.Views.FolderSelect;
 using QuaveRix.Views.UpdateDownload;
@@ -146,6 +147,12 @@ namespace QuaveRix.Tests
             await Run(vm.UpdateCommand);
             Assert.Equal((SkuState.Ready, "1.2.0.0", false), (vm.State, vm.CurrentVersion, vm.IsDownloading));
             Assert.Empty(env.Presenter.Messages);
+
+            // Without the local product info the update shows the error.
+            File.Delete(Path.Combine(folder, "productInfo.json"));
+            await Run(vm.UpdateCommand);
+            Assert.Equal(new[] { Text("DownloadError") }, env.Presenter.Messages);
+            Assert.False(vm.IsDownloading);
         }
 
         [Fact]
@@ -218,6 +225,8 @@ namespace QuaveRix.Tests
             var (bad, _) = await Download("0000000000000000");
             Assert.Equal((false, ""), bad.Result);
             Assert.Equal(new[] { Text("FailedToDownloadUpdate") }, env.Presenter.Messages);
+            // An error status is a failed download, not a file.
+            Assert.Equal((false, ""), await env.Get<UpdateChecker>().Download(QuaveRixApp.LauncherUpdateHost + "files/launcher/missing.zip"));
         }
     }
 

@@ -50,13 +50,15 @@ namespace QuaveRix.Tests
         [Fact]
         public void ExtractsArchiveAndStartsLauncher()
         {
-            var dir = RunUpdater("sub/", "sub/deep.txt", "top.txt");
+            // "more/" has no entry of its own.
+            var dir = RunUpdater("sub/", "sub/deep.txt", "more/inner.txt", "top.txt");
             var args = Path.Combine(dir, "args.txt");
             for (int i = 0; i < 100 && !File.Exists(args); i++)
             {
                 Thread.Sleep(100);
             }
             Assert.Equal("new", File.ReadAllText(Path.Combine(dir, "dest", "sub", "deep.txt")));
+            Assert.Equal("new", File.ReadAllText(Path.Combine(dir, "dest", "more", "inner.txt")));
             Assert.Equal("new", File.ReadAllText(Path.Combine(dir, "dest", "top.txt")));
             Assert.False(File.Exists(Path.Combine(dir, "updater.exe")));
             var moved = File.ReadAllText(args).Split(' ');

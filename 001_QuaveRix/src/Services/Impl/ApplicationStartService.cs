@@ -95,8 +95,9 @@ public class ApplicationStartService:IApplicationStartService
                     localizationManager.GetString("FailedToDownloadUpdate"), 
                     localizationManager.GetString("Error"), 
                     MessageButton.Ok, MessageImage.Error);
-                // Exit code 1 marks the failed download.
-                Application.Current.Shutdown(1);
+                // Exit code 1 marks the failed download. Exits at once, like the success branch, so
+                // the rest of Start never runs.
+                Environment.Exit(1);
             }
         }
     }

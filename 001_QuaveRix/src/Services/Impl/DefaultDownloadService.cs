@@ -62,6 +62,7 @@ public class DefaultDownloadService : IDownloadService
         // The state below is shared by the closures of every task in this batch. The window holds
         // up to five per-interval byte counts for the speed average.
         var totalDownloaded = 0L;
+        var bytesReported = 0L;
         var bytesDownloadedWindow = new long[5];
         var bufferIndex = 0;
         var watch = Stopwatch.StartNew();
@@ -93,30 +94,42 @@ public class DefaultDownloadService : IDownloadService
                 IsLast = i == items.Length - 1,
                 IsFirst = i == 0,
                 StatusAware = statusAware,
-                Progress = progressValue => SetBytesDownloaded(statusAware, offset + progressValue),
+                // Reports of a batch run one at a time, and one that comes late never lowers the
+                // count.
+                Progress = progressValue =>
+                {
+                    lock (bytesDownloadedWindow)
+                    {
+                        bytesReported = Math.Max(bytesReported, offset + progressValue);
+                        SetBytesDownloaded(statusAware, bytesReported);
+                    }
+                },
                 IncrementalProgress = bytesRead =>
                 {
-                    // A slot closes on the first report after 1000 ms, so it can span more than a
-                    // second. Example: slots 100, 200 and 300 with bufferIndex 2 give 600 / 3 =
-                    // 200. Once all five slots have been filled, the sum is always divided by 5.
-                    if (watch.ElapsedMilliseconds >= 1000)
+                    lock (bytesDownloadedWindow)
                     {
-                        var downloadSpeed = bytesDownloadedWindow.Sum(b => b);
-                        SetSpeed(statusAware, isBufferFilled ? downloadSpeed / bytesDownloadedWindow.Length : downloadSpeed / (bufferIndex + 1));
-                        bufferIndex = (bufferIndex + 1) % bytesDownloadedWindow.Length;
-                        if (!isBufferFilled && bufferIndex == 0)
+                        // A slot closes on the first report after 1000 ms, so it can span more than a
+                        // second. Example: slots 100, 200 and 300 with bufferIndex 2 give 600 / 3 =
+                        // 200. Once all five slots have been filled, the sum is always divided by 5.
+                        if (watch.ElapsedMilliseconds >= 1000)
                         {
-                            isBufferFilled = true;
-                        }
+                            var downloadSpeed = bytesDownloadedWindow.Sum(b => b);
+                            SetSpeed(statusAware, isBufferFilled ? downloadSpeed / bytesDownloadedWindow.Length : downloadSpeed / (bufferIndex + 1));
+                            bufferIndex = (bufferIndex + 1) % bytesDownloadedWindow.Length;
+                            if (!isBufferFilled && bufferIndex == 0)
+                            {
+                                isBufferFilled = true;
+                            }
 
-                        // The bytes of the report that closed the interval start the next slot.
-                        // Once the window has wrapped, this overwrites the oldest value.
-                        bytesDownloadedWindow[bufferIndex] = bytesRead;
-                        watch.Restart();
-                    }
-                    else
-                    {
-                        bytesDownloadedWindow[bufferIndex] += bytesRead;
+                            // The bytes of the report that closed the interval start the next slot.
+                            // Once the window has wrapped, this overwrites the oldest value.
+                            bytesDownloadedWindow[bufferIndex] = bytesRead;
+                            watch.Restart();
+                        }
+                        else
+                        {
+                            bytesDownloadedWindow[bufferIndex] += bytesRead;
+                        }
                     }
                 }
             };
@@ -135,6 +148,10 @@ public class DefaultDownloadService : IDownloadService
         return taskCompletionSource.Task.ContinueWith(task =>
         {
             watch.Stop();
+            // Cancelled first, so no task of the finished batch still uses the source once it is
+            // disposed.
+            cts.Cancel();
+            cts.Dispose();
             
             if (statusAware != null)
             {
@@ -310,7 +327,16 @@ public class DefaultDownloadService : IDownloadService
                     task.StatusAware.CurrentStatus = task.StatusAware.CurrentStatus.SetFlag(IDownloadStatusAware.Status.Verifying);
                 }
 
-                var success = await Verify(task);
+                // A file that cannot be read fails the batch instead of ending this worker.
+                var success = false;
+                try
+                {
+                    success = await Verify(task);
+                }
+                catch (Exception e)
+                {
+                    logger.Error(e);
+                }
                 
                 if (!success)
                 {

@@ -62,11 +62,12 @@ public class MaterialDesignDialogPresenter : IDialogPresenter
         return Task.CompletedTask;
     }
 
-    public Task ShowMessageAsync(string title, string message, bool useRootDialog = true)
+    public async Task ShowMessageAsync(string title, string message, bool useRootDialog = true)
     {
         using var vm = viewModelProvider.GetViewModel<MessageDialogViewModel>();
         vm.Title = title;
         vm.Message = message;
-        return ShowAsync(vm, useRootDialog: useRootDialog);
+        // Awaited, so the view model is disposed only after the dialog closes.
+        await ShowAsync(vm, useRootDialog: useRootDialog);
     }
 }

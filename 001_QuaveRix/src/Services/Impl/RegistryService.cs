@@ -12,7 +12,7 @@ namespace QuaveRix.Services.Impl
         {
             var registryLocation = Path.Combine(RegistryFolder, skuId);
             var rk = Registry.CurrentUser;
-            var key = rk.OpenSubKey(registryLocation, true) ?? rk.CreateSubKey(registryLocation);
+            using var key = rk.OpenSubKey(registryLocation, true) ?? rk.CreateSubKey(registryLocation);
             var gameInstallLocation = (string?)key.GetValue("InstallLocation");
             return Task.FromResult(gameInstallLocation);
         }
@@ -21,7 +21,7 @@ namespace QuaveRix.Services.Impl
         {
             var registryLocation = Path.Combine(RegistryFolder, skuId);
             var rk = Registry.CurrentUser;
-            var key = rk.OpenSubKey(registryLocation, true) ?? rk.CreateSubKey(registryLocation);
+            using var key = rk.OpenSubKey(registryLocation, true) ?? rk.CreateSubKey(registryLocation);
             key.SetValue("InstallLocation", installLocation);
         }
     }

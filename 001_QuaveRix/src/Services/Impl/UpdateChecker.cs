@@ -21,7 +21,7 @@ public class UpdateChecker : IUpdateChecker
         try
         {
             logger.Debug("retrieving last version info");
-            var client = new HttpClient
+            using var client = new HttpClient
             {
                 BaseAddress = new Uri(QuaveRixApp.LauncherUpdateHost)
             };
@@ -41,9 +41,11 @@ public class UpdateChecker : IUpdateChecker
         url = url ?? throw new ArgumentNullException(nameof(url));
         try
         {
-            HttpClient client = new();
+            using HttpClient client = new();
+            using var response = await client.GetAsync(url);
+            // An error status is a failed download, not a file.
+            response.EnsureSuccessStatusCode();
             var destination = Path.GetTempFileName();
-            var response = await client.GetAsync(url);
             using (var fs = new FileStream(destination, FileMode.Create))
             {
                 await response.Content.CopyToAsync(fs);

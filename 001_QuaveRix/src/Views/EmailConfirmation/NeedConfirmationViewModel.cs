@@ -77,8 +77,10 @@ namespace QuaveRix.Views.EmailConfirmation
 
         private async Task Confirm()
         {
-            // Clear the earlier error first, so HasErrors is false while the request runs.
+            // Clear the earlier error first, so HasErrors is false while the request runs, and the
+            // field drops it.
             Message = string.Empty;
+            OnErrorsChanged(new DataErrorsChangedEventArgs(nameof(ConfirmationCode)));
             var result = await authenticationService.ConfirmEmail(userEmail, ConfirmationCode);
             if (result.IsSuccess)
             {
@@ -98,7 +100,7 @@ namespace QuaveRix.Views.EmailConfirmation
         /// <inheritdoc />
         public bool Result { get;  private set; }
 
-        public IEnumerable GetErrors(string propertyName) => new[] { Message };
+        public IEnumerable GetErrors(string propertyName) => HasErrors ? new[] { Message } : Array.Empty<string>();
 
         public bool HasErrors => !string.IsNullOrEmpty(Message);
 

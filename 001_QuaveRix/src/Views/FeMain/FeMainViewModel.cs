@@ -175,21 +175,22 @@ namespace QuaveRix.Views.FeMain
             this.downloadCts = new CancellationTokenSource();
             var cancelToken = this.downloadCts.Token;
 
-            var sku = await distributionService.GetSkuInfo("fe") ?? throw new Exception("Failed to get sku info");
-            var installLocation = await registryService.GetInstallLocation(sku.Id) ?? throw new Exception("Failed to get install location");
-            var currentSkuInfo = await distributionService.GetLocalSkuInfo(installLocation) ?? throw new Exception("Failed to update");
-
-            // Local entries whose path is missing from the server list get deleted. Server entries
-            // get downloaded when the local entry is missing (null XxHash never equals the
-            // server's) or its hash differs. Example: local {a:1, b:2}, server {b:3, c:4} gives
-            // delete a, download b and c.
-            var itemsToDelete = currentSkuInfo.Items.Where(l => sku.Items.All(r => r.Path != l.Path)).ToArray();
-            var itemsToDownload = sku.Items
-                .Where(r => currentSkuInfo.Items
-                        .FirstOrDefault(l => l.Path == r.Path)?.XxHash != r.XxHash)
-                .ToArray();
+            // A missing sku info or install throws inside the try, so it gets the error message.
             try
             {
+                var sku = await distributionService.GetSkuInfo("fe") ?? throw new Exception("Failed to get sku info");
+                var installLocation = await registryService.GetInstallLocation(sku.Id) ?? throw new Exception("Failed to get install location");
+                var currentSkuInfo = await distributionService.GetLocalSkuInfo(installLocation) ?? throw new Exception("Failed to update");
+
+                // Local entries whose path is missing from the server list get deleted. Server entries
+                // get downloaded when the local entry is missing (null XxHash never equals the
+                // server's) or its hash differs. Example: local {a:1, b:2}, server {b:3, c:4} gives
+                // delete a, download b and c.
+                var itemsToDelete = currentSkuInfo.Items.Where(l => sku.Items.All(r => r.Path != l.Path)).ToArray();
+                var itemsToDownload = sku.Items
+                    .Where(r => currentSkuInfo.Items
+                            .FirstOrDefault(l => l.Path == r.Path)?.XxHash != r.XxHash)
+                    .ToArray();
                 CurrentStatus = IDownloadStatusAware.Status.InQueue;
                 IsDownloading = true;
                 // Checked before any file is deleted, so a cancel during the metadata fetch leaves

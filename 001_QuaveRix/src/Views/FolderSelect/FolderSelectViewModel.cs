@@ -64,7 +64,7 @@ namespace QuaveRix.Views.FolderSelect
 
 		private Task BrowseFolder()
 		{
-			FolderBrowserDialog dialog = new FolderBrowserDialog();
+			using FolderBrowserDialog dialog = new FolderBrowserDialog();
 			dialog.SelectedPath = InstallLocation;
 			dialog.ShowNewFolderButton = true;
 			DialogResult result = dialog.ShowDialog();

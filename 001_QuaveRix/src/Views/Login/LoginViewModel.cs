@@ -40,7 +40,7 @@ namespace QuaveRix.Views.Login
                               ILocalizationManager localizationManager,
                               ILogService logService)
         {
-            logger = logService.GetLogger<UpdateChecker>();
+            logger = logService.GetLogger<LoginViewModel>();
             this.authenticationService = authenticationService;
             this.applicationStartService = applicationStartService;
             this.storeService = storeService;

@@ -4,7 +4,8 @@ using QuaveRix.Views.Store;
 using MugenMvvmToolkit.Interfaces.ViewModels;
 using MugenMvvmToolkit.Models;
 using MugenMvvmToolkit.ViewModels;
-using System.Collections.Generic;
+using System;
+using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using QuaveRix.Models;
 using MugenMvvmToolkit;
@@ -18,14 +19,20 @@ namespace QuaveRix.Views.Main
     {
         private readonly IAuthenticationService authenticationService;
         private readonly IDistributionService distributionService;
+        private readonly IMessagePresenterEx messagePresenter;
+        private readonly ILocalizationManager localizationManager;
         private ExistTabs selectedTab;
         private IViewModel currentView;
-        private Dictionary<ExistTabs, IViewModel> tabs = new Dictionary<ExistTabs, IViewModel>();
+        // Filled on the thread pool while the selected tab is read on the UI thread.
+        private ConcurrentDictionary<ExistTabs, IViewModel> tabs = new ConcurrentDictionary<ExistTabs, IViewModel>();
 
-        public MainViewModel(IAuthenticationService authenticationService, IDistributionService distributionService)
+        public MainViewModel(IAuthenticationService authenticationService, IDistributionService distributionService,
+                             IMessagePresenterEx messagePresenter, ILocalizationManager localizationManager)
         {
             this.authenticationService = authenticationService;
             this.distributionService = distributionService;
+            this.messagePresenter = messagePresenter;
+            this.localizationManager = localizationManager;
         }
 
         protected override void OnInitialized()
@@ -37,7 +44,20 @@ namespace QuaveRix.Views.Main
             {
                 using (var busyToken = BeginBusy())
                 {
-                    var games = await authenticationService.GetOwnedGames();
+                    OwnedGameInfo[] games = null;
+                    try
+                    {
+                        games = await authenticationService.GetOwnedGames();
+                    }
+                    catch (Exception)
+                    {
+                        // The tabs still open, with no owned games, after the error is shown.
+                        await messagePresenter.ShowAsync(
+                            localizationManager.GetString("FailedToGetOwnedGames"),
+                            localizationManager.GetString("Error"),
+                            MessageButton.Ok,
+                            MessageImage.Error);
+                    }
                     tabs[ExistTabs.Store] = GetViewModel<StoreViewModel>();
                     // The my-games tab receives the owned games when it is created.
                     tabs[ExistTabs.MyGames] = GetViewModel<GamesViewModel>(ObservationMode.None, GamesViewModel.OwnedGames.ToValue(games));
