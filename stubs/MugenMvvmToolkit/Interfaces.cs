@@ -48,23 +48,6 @@ namespace MugenMvvmToolkit.Interfaces.Models
     {
         string DisplayName { get; }
     }
-
-    // Markers that the launcher's view models list among their interfaces.
-    public interface IDisposableObject
-    {
-    }
-
-    public interface IObservable
-    {
-    }
-
-    public interface ISuspendNotifications
-    {
-    }
-
-    public interface IEventPublisher
-    {
-    }
 }
 
 namespace MugenMvvmToolkit.Interfaces.ViewModels

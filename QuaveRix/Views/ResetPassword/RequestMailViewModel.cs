@@ -13,7 +13,7 @@ namespace QuaveRix.Views.ResetPassword;
 /// Dialog asking for the e-mail that receives a reset code. Result becomes true only after the
 /// request succeeds.
 /// </summary>
-public class RequestMailViewModel : ValidatableViewModel, IHasResultViewModel<bool>, IViewModel, IDisposableObject, global::System.IDisposable, IObservable, ISuspendNotifications, global::System.ComponentModel.INotifyPropertyChanged, IEventPublisher
+public class RequestMailViewModel : ValidatableViewModel, IHasResultViewModel<bool>
 {
 	private readonly IAuthenticationService authenticationService;
 

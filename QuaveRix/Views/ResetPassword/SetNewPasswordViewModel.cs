@@ -13,7 +13,7 @@ namespace QuaveRix.Views.ResetPassword;
 /// Dialog that sets a new password with the code sent by e-mail. The caller must pass the e-mail
 /// under Email. Result becomes true only after the service accepts the change.
 /// </summary>
-public class SetNewPasswordViewModel : ValidatableViewModel, IHasResultViewModel<bool>, IViewModel, IDisposableObject, global::System.IDisposable, IObservable, ISuspendNotifications, global::System.ComponentModel.INotifyPropertyChanged, IEventPublisher
+public class SetNewPasswordViewModel : ValidatableViewModel, IHasResultViewModel<bool>
 {
 	private readonly IAuthenticationService authenticationService;
 
@@ -99,7 +99,7 @@ public class SetNewPasswordViewModel : ValidatableViewModel, IHasResultViewModel
 
 	public bool Result { get; private set; }
 
-	private string email { get; set; }
+	private string email;
 
 	public SetNewPasswordViewModel(IAuthenticationService authenticationService, ILocalizationManager localizationManager, IDialogPresenter dialogPresenter)
 	{
@@ -119,7 +119,7 @@ public class SetNewPasswordViewModel : ValidatableViewModel, IHasResultViewModel
 			email = data;
 			return;
 		}
-		throw new global::System.ArgumentNullException("Email");
+		throw new ArgumentNullException("Email");
 	}
 
 	private async Task SetPassword()

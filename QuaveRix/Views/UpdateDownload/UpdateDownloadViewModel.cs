@@ -132,13 +132,13 @@ public class UpdateDownloadViewModel : CloseableViewModel, IHasResultViewModel<(
 		}
 	}
 
-	private long downloadSpeedInBytesPerSecond { get; set; }
+	private long downloadSpeedInBytesPerSecond;
 
-	private long bytesDownloaded { get; set; }
+	private long bytesDownloaded;
 
-	private long totalSize { get; set; }
+	private long totalSize;
 
-	private IDownloadStatusAware.Status currentStatus { get; set; }
+	private IDownloadStatusAware.Status currentStatus;
 
 	public UpdateDownloadViewModel(IMessagePresenterEx messagePresenter, IDownloadService downloadService, ILocalizationManager localizationManager)
 	{
