@@ -24,8 +24,6 @@ namespace QuaveRix.Views.EmailConfirmation
         private string confirmationCode;
         private string message;
 
-        private IDataErrorInfo dataErrorInfoImplementation;
-
         private string userEmail = null;
 
         public NeedConfirmationViewModel(IAuthenticationService authenticationService, ILocalizationManager localizationManager, IDialogPresenter dialogPresenter)
