@@ -12,7 +12,7 @@ namespace QuaveRix.Controls
     public class ElevationAnimation : AnimationTimeline
     {
         public static readonly DependencyProperty FromProperty =
-                    DependencyProperty.Register("FromProperty", typeof(Elevation), typeof(ElevationAnimation),
+                    DependencyProperty.Register(nameof(From), typeof(Elevation), typeof(ElevationAnimation),
                         new PropertyMetadata(Elevation.Dp0, FromPropertyChanged));
 
         /// <summary>
@@ -22,7 +22,7 @@ namespace QuaveRix.Controls
         private readonly Int32Animation int32Animation = new Int32Animation();
 
         public static readonly DependencyProperty ToProperty =
-                            DependencyProperty.Register("ToProperty", typeof(Elevation), typeof(ElevationAnimation),
+                            DependencyProperty.Register(nameof(To), typeof(Elevation), typeof(ElevationAnimation),
                                 new PropertyMetadata(Elevation.Dp0, ToPropertyChanged));
 
         protected override Freezable CreateInstanceCore() => new ElevationAnimation();

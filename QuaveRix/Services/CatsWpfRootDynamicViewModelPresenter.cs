@@ -13,13 +13,13 @@ public class CatsWpfRootDynamicViewModelPresenter:WpfRootDynamicViewModelPresent
     public override MugenMvvmToolkit.Interfaces.Callbacks.IAsyncOperation TryShowAsync(
         IDataContext context, IViewModelPresenter parentPresenter)
     {
-        DataContext c = new DataContext(context);
-        c.AddOrUpdate(IsRootWindow, true);
+        DataContext rootContext = new DataContext(context);
+        rootContext.AddOrUpdate(IsRootWindow, true);
         // Removed before showing, so the ShowAsync below cannot route back here and later shows
         // through the parent no longer get IsRootWindow.
         parentPresenter.DynamicPresenters.Remove(this);
         
-        var operation = parentPresenter.ShowAsync(c);
+        var operation = parentPresenter.ShowAsync(rootContext);
         if (ShutdownOnMainViewModelClose)
             ToolkitExtensions.ContinueWith(operation, (MugenMvvmToolkit.Interfaces.Callbacks.IOperationResult result) =>
             {

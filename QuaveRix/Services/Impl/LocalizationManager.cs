@@ -29,7 +29,7 @@ public class LocalizationManager : IDynamicObject, ILocalizationManager
             new BindingResourceMethod(LocalizeEnum, typeof(string)), true);
     }
 
-    private object LocalizeEnum(IList<Type> types, object[] args, IDataContext arg3)
+    private object LocalizeEnum(IList<Type> types, object[] args, IDataContext context)
     {
         if (args[0] == null)
             return string.Empty;
@@ -38,24 +38,23 @@ public class LocalizationManager : IDynamicObject, ILocalizationManager
         return GetString(key);
     }
 
-    private string TimeToKindString(IList<Type> arg1, object[] arg2, IDataContext arg3)
+    private string TimeToKindString(IList<Type> types, object[] args, IDataContext context)
     {
-        var minutes = (uint)arg2[0];
         var sb = new StringBuilder();
 
-        uint m = minutes;
-        for (var i = 0; m > 0 && i < TimeKindKeys.Length; i++)
+        uint remaining = (uint)args[0];
+        for (var i = 0; remaining > 0 && i < TimeKindKeys.Length; i++)
         {
-            uint tmp = m / 60;
-            if (tmp != 0)
-                sb.Insert(0, $"{m - tmp * 60} {GetString(TimeKindKeys[i])} ");
+            uint carry = remaining / 60;
+            if (carry != 0)
+                sb.Insert(0, $"{remaining - carry * 60} {GetString(TimeKindKeys[i])} ");
             else
             {
-                sb.Insert(0,$"{m} {GetString(TimeKindKeys[i])} ");
+                sb.Insert(0,$"{remaining} {GetString(TimeKindKeys[i])} ");
                 break;
             }
 
-            m = tmp;
+            remaining = carry;
         }
 
         return sb.ToString();

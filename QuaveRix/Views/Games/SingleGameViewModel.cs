@@ -52,9 +52,9 @@ namespace QuaveRix.Views.Games
 		protected override void OnInitializing(IDataContext context)
 		{
 			base.OnInitializing(context);
-			if (context.TryGetData(GameInfo, out OwnedGameInfo lau))
+			if (context.TryGetData(GameInfo, out OwnedGameInfo game))
 			{
-				Game = lau;
+				Game = game;
 			}
 			else
 			{

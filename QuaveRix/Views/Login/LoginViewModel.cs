@@ -56,7 +56,7 @@ namespace QuaveRix.Views.Login
         {
             // Set only when both dialogs are confirmed. The success message is shown after both
             // are disposed.
-            bool continueWithSmth = false;
+            bool passwordChanged = false;
             using (var requestMailViewModel = GetViewModel<RequestMailViewModel>())
             {
                 if (await requestMailViewModel.ShowAsync())
@@ -66,12 +66,12 @@ namespace QuaveRix.Views.Login
                     using (var setNewPasswordViewModel = GetViewModel<SetNewPasswordViewModel>(SetNewPasswordViewModel.Email.ToValue(email)))
                     {
                         if (await setNewPasswordViewModel.ShowAsync())
-                            continueWithSmth = true;
+                            passwordChanged = true;
                     }
                 }
             }
 
-            if (continueWithSmth)
+            if (passwordChanged)
             {
                 await dialogPresenter.ShowMessageAsync(
                     localizationManager.GetString("Success"),

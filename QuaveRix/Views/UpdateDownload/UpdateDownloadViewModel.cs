@@ -162,10 +162,10 @@ public class UpdateDownloadViewModel : CloseableViewModel, IHasResultViewModel<(
 	{
 		base.OnInitialized();
 		// Path.GetTempFileName creates an empty file. Every item is given that one path.
-		string text = Path.GetTempFileName();
+		string tempFilePath = Path.GetTempFileName();
 		VersionInfo.Items.ForEach(delegate(SkuItem item)
 		{
-			item.Path = text;
+			item.Path = tempFilePath;
 		});
 		// TotalSize is the sum of the item sizes. For example, items of 100 and 250 bytes give
 		// 350.
@@ -179,7 +179,7 @@ public class UpdateDownloadViewModel : CloseableViewModel, IHasResultViewModel<(
 			{
 				await messagePresenter.ShowAsync(this, localizationManager.GetString("FailedToDownloadUpdate"), localizationManager.GetString("Error"), MessageButton.Ok, MessageImage.Error);
 			}
-			Result = (result, result ? text : string.Empty);
+			Result = (result, result ? tempFilePath : string.Empty);
 		}
 		catch (Exception e)
 		{
