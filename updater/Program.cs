@@ -35,7 +35,7 @@ public class Program
             }
         }
         if (string.IsNullOrWhiteSpace(source) || string.IsNullOrWhiteSpace(destination)) return;
-        string CurrentFile = string.Empty;
+        string currentFile = string.Empty;
         try
         {
             var archive = ZipFile.OpenRead(source);
@@ -48,7 +48,7 @@ public class Program
             }
             foreach (var entry in archive.Entries)
             {
-                CurrentFile = entry.FullName;
+                currentFile = entry.FullName;
                 var fileName = Path.GetFullPath(Path.Combine(destinationRoot, entry.FullName));
                 // Rejects entries resolving outside the root, such as "..\x".
                 if (!fileName.StartsWith(destinationRoot, StringComparison.OrdinalIgnoreCase))
@@ -76,7 +76,7 @@ public class Program
             {
                 await file.WriteLineAsync(string.Join(",", args));
                 await file.WriteLineAsync(e.ToString());
-                await file.WriteLineAsync(CurrentFile);
+                await file.WriteLineAsync(currentFile);
             }
             Console.WriteLine(e);
             MessageBox.Show("Ошибка при обновлении, пожалуйста переустановите приложение", "Ошибка!", MessageBoxButtons.OK, MessageBoxIcon.Error);

@@ -26,10 +26,9 @@ public class CatsWpfRootDynamicViewModelPresenter:WpfRootDynamicViewModelPresent
                 System.Windows.Application application = System.Windows.Application.Current;
                 if (application != null)
                 {
-                    System.Action? action = new(application.Shutdown);
                     // Posted to the dispatcher so Shutdown runs on the application's thread,
                     // whichever thread completes the operation.
-                    application.Dispatcher.BeginInvoke(action);
+                    application.Dispatcher.BeginInvoke(new System.Action(application.Shutdown));
                 }
             });
         

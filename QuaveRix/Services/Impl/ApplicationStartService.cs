@@ -77,11 +77,9 @@ public class ApplicationStartService:IApplicationStartService
                 .ShowAsync(MugenMvvmToolkit.DataConstants.NavigationConstants.IsDialog.ToValue(true));
             if (success)
             {
-                
-                string filename = newLauncherPath;
                 // The trailing backslash is trimmed because before the closing quote it would
                 // escape the quote; e.g. C:\Games\ is passed as "C:\Games".
-                string arguments = $"-s \"{filename}\" -d \"{AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\')}\"";
+                string arguments = $"-s \"{newLauncherPath}\" -d \"{AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\')}\"";
                 ProcessStartInfo psi = new ProcessStartInfo("updater.exe", arguments);
                 psi.UseShellExecute = false;
                 psi.CreateNoWindow = true;

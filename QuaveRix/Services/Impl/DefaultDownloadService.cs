@@ -277,12 +277,10 @@ public class DefaultDownloadService : IDownloadService
                 Directory.CreateDirectory(directory);
             }
 
-            var url = task.Source;
-
             // These Progress<long> wrappers are built on a worker thread with no synchronization
             // context, so the callbacks are posted to the thread pool rather than run inline.
             var downloader = new FileDownload(
-                url,
+                task.Source,
                 destination,
                 10000,
                 new Progress<long>(task.Progress),
@@ -363,15 +361,12 @@ public class DefaultDownloadService : IDownloadService
 
     private static async Task<bool> Verify(DownloadTask task)
     {
-        var destination = task.Destination;
-        var xxHash = task.XxHash;
-
-        using var fs = new FileStream(destination, FileMode.Open, FileAccess.Read, FileShare.Read);
+        using var fs = new FileStream(task.Destination, FileMode.Open, FileAccess.Read, FileShare.Read);
         // Uses seed 0. The hash is formatted as 16 uppercase hex digits with leading zeros (0xAB
         // gives "00000000000000AB") and compared ignoring case, so lowercase expected hashes also
         // match.
         var hash = await xxHash64.ComputeHashAsync(fs, 8192, 0ul);
-        return string.Equals($"{hash:X16}", xxHash, StringComparison.CurrentCultureIgnoreCase);
+        return string.Equals($"{hash:X16}", task.XxHash, StringComparison.CurrentCultureIgnoreCase);
     }
 
     /// <summary>
@@ -380,13 +375,12 @@ public class DefaultDownloadService : IDownloadService
     /// </summary>
     private void FinishTask(DownloadTask task, bool success)
     {
-        var taskCompletionSource = task.TaskCompletionSource;
         if (!success)
         {
             task.CancellationTokenSource.Cancel();
         }
 
-        taskCompletionSource.TrySetResult(success);
+        task.TaskCompletionSource.TrySetResult(success);
     }
 
     private void EnqueueDownloadTask(DownloadTask task)

@@ -18,7 +18,7 @@ public class DistributionService : IDistributionService
     private readonly IAuthenticationService authenticationService;
     private readonly HttpClient client = new();
 
-    private readonly string SkuInfoFileName = "productInfo.json";
+    private const string SkuInfoFileName = "productInfo.json";
     
     public DistributionService(IAuthenticationService authenticationService)
     {
@@ -43,8 +43,7 @@ public class DistributionService : IDistributionService
             return null;
         }
 
-        var skuInfo = await response.Content.ReadFromJsonAsync<SkuInfo>();
-        return skuInfo;
+        return await response.Content.ReadFromJsonAsync<SkuInfo>();
     }
 
     /// <summary>
@@ -57,16 +56,14 @@ public class DistributionService : IDistributionService
             return null;
         }
 
-        var fileInfoName = SkuInfoFileName;
-        var productInfoPath = Path.Combine(installLocation, fileInfoName);
+        var productInfoPath = Path.Combine(installLocation, SkuInfoFileName);
         if (!File.Exists(productInfoPath))
         {
             return null;
         }
 
         var content = File.ReadAllText(productInfoPath, Encoding.UTF8);
-        var localSkuInfo = JsonConvert.DeserializeObject<SkuInfo>(content);
-        return localSkuInfo;
+        return JsonConvert.DeserializeObject<SkuInfo>(content);
     }
 
     /// <summary>

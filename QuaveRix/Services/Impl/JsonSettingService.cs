@@ -77,9 +77,7 @@ public class JsonSettingService : IStoreService
     public void SetValue(string key, string value, bool protect = false)
     {
         var bytes = Encoding.UTF8.GetBytes(value);
-        var wb = protect ? bytes.Protect() : bytes;
-
-        settings[key] = wb;
+        settings[key] = protect ? bytes.Protect() : bytes;
         
         // Every change rewrites the whole file.
         File.WriteAllText(settingsFilePath, JsonConvert.SerializeObject(settings));

@@ -33,9 +33,7 @@ public class LocalizationManager : IDynamicObject, ILocalizationManager
     {
         if (args[0] == null)
             return string.Empty;
-        var enumValue = args[0];
-        var key = enumValue.EnumToResourceKey();
-        return GetString(key);
+        return GetString(args[0].EnumToResourceKey());
     }
 
     private string TimeToKindString(IList<Type> types, object[] args, IDataContext context)

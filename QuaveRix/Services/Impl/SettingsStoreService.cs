@@ -18,8 +18,7 @@ namespace QuaveRix.Services.Impl
                     return null;
                 }
 
-                var storedData = Settings.Default[key];
-                var encryptedData = storedData is byte[] i ? i : null;
+                var encryptedData = Settings.Default[key] as byte[];
 
                 if (encryptedData is null)
                 {

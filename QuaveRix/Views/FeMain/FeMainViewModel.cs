@@ -254,7 +254,7 @@ namespace QuaveRix.Views.FeMain
 
             if (sku is null)
             {
-                logger.Error($"Failed to get sku info: [fe]");
+                logger.Error("Failed to get sku info: [fe]");
                 await messagePresenter.ShowAsync(
                     localizationManager.GetString("FailedToGetSkuInfo"),
                     localizationManager.GetString("Error"),

@@ -25,7 +25,6 @@ namespace QuaveRix.Views.Games
 		public static DataConstant<OwnedGameInfo[]> OwnedGames = DataConstant.Create<OwnedGameInfo[]>(typeof(GamesViewModel), nameof(OwnedGames), false);
 
 		public GamesViewModel(IViewModelPresenter viewModelPresenter)
-			: base()
 		{
 			// Registered so that view models shown with RespectMultiView are placed in this
 			// container.

@@ -20,7 +20,6 @@ namespace QuaveRix.Views.Games
 		public static DataConstant<OwnedGameInfo> GameInfo = DataConstant.Create<OwnedGameInfo>(() => GameInfo, true);
 
 		public SingleGameViewModel()
-			: base()
 		{
 			OpenLinkCommand = new RelayCommand<string?>(OpenLink);
 			RunGameCommand = new RelayCommand(RunGame);

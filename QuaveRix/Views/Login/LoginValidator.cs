@@ -53,8 +53,7 @@ namespace QuaveRix.Views.Login
                 // Whitespace-only input counts as missing.
                 if (string.IsNullOrWhiteSpace(mail) || !EmailValidationRegex.IsMatch(mail))
                 {
-                    var error = localizationManager.GetString("ProvideCorrectEmailAddress");
-                    result.Add(propertyName, error);
+                    result.Add(propertyName, localizationManager.GetString("ProvideCorrectEmailAddress"));
                 }
             }
             

@@ -42,7 +42,7 @@ namespace QuaveRix.Views.Main
             // CurrentView stays null.
             Task.Run(async () =>
             {
-                using (var busyToken = BeginBusy())
+                using (BeginBusy())
                 {
                     OwnedGameInfo[] games = null;
                     try

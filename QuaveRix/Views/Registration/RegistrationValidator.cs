@@ -41,8 +41,7 @@ public class RegistrationValidator : ValidatorBase<RegistrationViewModel>
 			// Null, empty or whitespace input fails before the regex runs.
 			if (string.IsNullOrWhiteSpace(email) || !emailValidationRegex.IsMatch(email))
 			{
-				string value = localizationManager.GetString("ProvideCorrectEmailAddress");
-				dictionary.Add("Email", value);
+				dictionary.Add("Email", localizationManager.GetString("ProvideCorrectEmailAddress"));
 			}
 		}
 		if ((propertyName == null || propertyName == "PasswordString1") && string.IsNullOrEmpty(base.Instance.PasswordString1))

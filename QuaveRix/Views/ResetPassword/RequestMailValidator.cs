@@ -40,8 +40,7 @@ public class RequestMailValidator : ValidatorBase<RequestMailViewModel>
 			// Null, empty or whitespace input fails before the regex runs.
 			if (string.IsNullOrWhiteSpace(email) || !emailValidationRegex.IsMatch(email))
 			{
-				string value = localizationManager.GetString("ProvideCorrectEmailAddress");
-				dictionary.Add("Email", value);
+				dictionary.Add("Email", localizationManager.GetString("ProvideCorrectEmailAddress"));
 			}
 		}
 		return FromResult(dictionary);

@@ -109,7 +109,6 @@ public class UpdateDownloadViewModel : CloseableViewModel, IHasResultViewModel<(
 	{
 		get
 		{
-			IDownloadStatusAware.Status currentStatus = CurrentStatus;
 			// Status is tested as flags, and the first match wins: Downloading, then Verifying,
 			// then Failed, then InQueue. A status with none of these flags shows an empty string.
 			if (currentStatus.HasFlag(IDownloadStatusAware.Status.Downloading))
@@ -163,13 +162,10 @@ public class UpdateDownloadViewModel : CloseableViewModel, IHasResultViewModel<(
 		base.OnInitialized();
 		// Path.GetTempFileName creates an empty file. Every item is given that one path.
 		string tempFilePath = Path.GetTempFileName();
-		VersionInfo.Items.ForEach(delegate(SkuItem item)
-		{
-			item.Path = tempFilePath;
-		});
+		VersionInfo.Items.ForEach(item => item.Path = tempFilePath);
 		// TotalSize is the sum of the item sizes. For example, items of 100 and 250 bytes give
 		// 350.
-		TotalSize = VersionInfo.Items.Sum((SkuItem item) => item.Size);
+		TotalSize = VersionInfo.Items.Sum(item => item.Size);
 		try
 		{
 			// The view model passes itself, since it implements the status, byte and speed
