@@ -61,7 +61,6 @@ public class DefaultDownloadService : IDownloadService
 
         // The state below is shared by the closures of every task in this batch. The window holds
         // up to five per-interval byte counts for the speed average.
-        var totalDownloaded = 0L;
         var bytesReported = 0L;
         var bytesDownloadedWindow = new long[5];
         var bufferIndex = 0;
@@ -79,8 +78,8 @@ public class DefaultDownloadService : IDownloadService
         for (int i = 0; i < items.Length; i++)
         {
             var item = items[i];
-            // Reports run later on the thread pool, possibly after this file has been counted
-            // below, so they add the declared sizes of the files before it.
+            // Reports add the declared sizes of the files before this one. For example, files of
+            // 10 and 20 bytes before it plus 5 bytes read give 35.
             var offset = items.Take(i).Sum(previous => previous.Size);
 
             var task = new DownloadTask
@@ -133,11 +132,6 @@ public class DefaultDownloadService : IDownloadService
                     }
                 }
             };
-            // Declared sizes of finished files are added here. Progress reports the files before
-            // plus the current file's progress. For example, two finished files of 10 and 20 bytes
-            // plus 5 bytes read gives 35.
-            task.OnDownloadSuccess = () => totalDownloaded += task.Size;
-
             EnqueueDownloadTask(task);
         }
 
@@ -230,10 +224,6 @@ public class DefaultDownloadService : IDownloadService
                         FinishTask(task, false);
                         continue;
                     }
-
-                    // The size is counted as soon as the download succeeds, before its hash is
-                    // checked.
-                    task.OnDownloadSuccess?.Invoke();
 
                     if (task is { IsLast: true, StatusAware: not null })
                     {
@@ -419,8 +409,6 @@ public class DefaultDownloadService : IDownloadService
         public Action<long> IncrementalProgress { get; set; }
         
         public TaskCompletionSource<bool> TaskCompletionSource { get; set; }
-        
-        public Action OnDownloadSuccess { get; set; }
         
         public bool IsFirst { get; set; }
         
